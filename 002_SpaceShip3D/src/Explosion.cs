@@ -21,7 +21,8 @@ namespace SpaceShip3D
         }
         public static void Setup()
         {
-            
+            // Loads the particle texture that explosions share while the loading screen shows.
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Particle).TypeHandle);
         }
         public Explosion(float x, float y, int numParticles, int maxLife)
         {
