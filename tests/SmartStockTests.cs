@@ -137,7 +137,10 @@ public class SmartStockTests : IDisposable
                 Click("menuItem3", "MSFT");
                 Assert.Equal(new[] { "Name=MICROSOFT CP", "Price=28.37", "Change=+0.15" }, Rows());
 
-                Click("menuItem4", "GOOG");
+                // Each chart fetch releases its connection, so more fetches than the two a host
+                // allows at once all answer.
+                for (int i = 0; i < 3; i++)
+                    Assert.Null(MessageOf(() => Click("menuItem4", "GOOG")));
                 Assert.Equal(new Size(192, 96), Field<PictureBox>("picGraph").Image.Size);
                 Assert.True(Field<PictureBox>("picGraph").Visible);
 

@@ -294,7 +294,7 @@ namespace SmartStock
                     else
                         throw new Exception("Only the following are supported in offline mode: AMZN, GOOG, MSFT");
                 }
-                // The bitmap is decoded straight from the response stream.
+                // The bitmap is decoded from the graph copied out of the response.
                 return new Bitmap(RetrieveGraph(uri));
             }
             catch (Exception ex)
@@ -327,11 +327,17 @@ namespace SmartStock
 		private Stream RetrieveGraph(string requestUri)
 		{
 			HttpWebRequest httpRequest = (HttpWebRequest) WebRequest.Create(requestUri);
-			HttpWebResponse httpResponse = (HttpWebResponse) httpRequest.GetResponse();
-			if (httpResponse.StatusCode != HttpStatusCode.OK)
-				throw new Exception(string.Format("Http Error : {0}",httpResponse.StatusCode));
-			
-			return httpResponse.GetResponseStream();
+			using(HttpWebResponse httpResponse = (HttpWebResponse) httpRequest.GetResponse())
+			{
+				if (httpResponse.StatusCode != HttpStatusCode.OK)
+					throw new Exception(string.Format("Http Error : {0}",httpResponse.StatusCode));
+
+				// The graph is copied out so the response and its connection are released here.
+				MemoryStream graph = new MemoryStream();
+				httpResponse.GetResponseStream().CopyTo(graph);
+				graph.Position = 0;
+				return graph;
+			}
 		}
 		#endregion
 	}

@@ -49,10 +49,8 @@ namespace SpaceShip3D
 
         protected override void OnKeyUp(KeyEventArgs e)
         {
-            // Releases are ignored while the menu is open, so the ship keeps whatever rotate and
-            // accelerate values it had when the menu opened.
-            if (guiOpen) return;
-
+            // Releases reach the ship even while the menu is open, so a key let go there does not
+            // leave the ship turning or accelerating.
             if (e.KeyData == Keys.Right || e.KeyData == Keys.Left || e.KeyData == Keys.D || e.KeyData == Keys.G)
             {
                 Ship.Instance.rotateDx = 0f;

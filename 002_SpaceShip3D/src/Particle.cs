@@ -24,7 +24,9 @@ namespace SpaceShip3D
             {
                 // The texture is loaded once from the embedded resource and shared by every
                 // particle and explosion.
-                particleTexture = FastTextureLoader.LoadTextureRGB(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("SpaceShip3D.Resources.particle.bmp"));
+                System.IO.Stream rawTextureIn = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("SpaceShip3D.Resources.particle.bmp");
+                particleTexture = FastTextureLoader.LoadTextureRGB(rawTextureIn);
+                rawTextureIn.Close();
             }
         }
         public Particle(float x, float y, int size, float velocity, float angle)
