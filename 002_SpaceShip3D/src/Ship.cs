@@ -108,14 +108,14 @@ namespace SpaceShip3D
 	    GL.PushMatrix();
 	    GL.Translatef(x, y, -200);
 	    GL.Rotatef(zRotation, 0, 0, 1);
-	    GL.TexEnvf((int)All.TEXTURE_ENV, (int)All.TEXTURE_ENV_MODE, (int)All.REPLACE);
-	    GL.BindTexture((int)All.TEXTURE_2D, shipTexture.TextureID);
-	    GL.EnableClientState((int)All.VERTEX_ARRAY);
-	    GL.EnableClientState((int)All.TEXTURE_COORD_ARRAY);
-	    GL.EnableClientState((int)All.NORMAL_ARRAY);
+	    GL.TexEnvf(GL.GL_TEXTURE_ENV, GL.GL_TEXTURE_ENV_MODE, GL.GL_REPLACE);
+	    GL.BindTexture(GL.GL_TEXTURE_2D, shipTexture.TextureID);
+	    GL.EnableClientState(GL.GL_VERTEX_ARRAY);
+	    GL.EnableClientState(GL.GL_TEXTURE_COORD_ARRAY);
+	    GL.EnableClientState(GL.GL_NORMAL_ARRAY);
 	    shipModel.Draw();
 	    GL.PopMatrix();
-	    GL.DisableClientState((int)All.NORMAL_ARRAY);
+	    GL.DisableClientState(GL.GL_NORMAL_ARRAY);
 	}
 
 	public void Fire()
@@ -134,22 +134,22 @@ namespace SpaceShip3D
 
 	public void DrawOverlays(int width, int height)
 	{
-	    GL.Disable((int)All.TEXTURE_2D);
-	    GL.VertexPointer(2, (int)All.FLOAT, 0, bar);
+	    GL.Disable(GL.GL_TEXTURE_2D);
+	    GL.VertexPointer(2, GL.GL_FLOAT, 0, bar);
 
 	    GL.LoadIdentity();
 	    GL.Translatef(10, height - 10, 0);
 	    GL.Color4f(1, 0, 0, 1);
 	    bar[2] = Math.Max(0, health);
 	    bar[6] = Math.Max(0, health);
-	    GL.DrawArrays((int)All.TRIANGLE_STRIP, 0, 4);
+	    GL.DrawArrays(GL.GL_TRIANGLE_STRIP, 0, 4);
 
 	    GL.LoadIdentity();
 	    GL.Translatef(10, height - 20, 0);
 	    GL.Color4f(0, 0, 1, 1);
 	    bar[2] = energy;
 	    bar[6] = energy;
-	    GL.DrawArrays((int)All.TRIANGLE_STRIP, 0, 4);
+	    GL.DrawArrays(GL.GL_TRIANGLE_STRIP, 0, 4);
 	}
     }
 }

@@ -1,4 +1,4 @@
-// Replaces the GL, GLU and All types of the RedFiveLabs.Mobile.OpenGL wrapper, which can't be had:
+// Replaces the GL and GLU types of the RedFiveLabs.Mobile.OpenGL wrapper, which can't be had:
 // the calls that SpaceShip3D makes, handed on to Mesa's OpenGL ES 1.1 (libGLESv1_CM), with enum
 // values taken as uint. With no current context the calls do nothing.
 using System;
@@ -7,19 +7,6 @@ using System.Runtime.InteropServices;
 
 namespace RedFiveLabs.Mobile.OpenGL
 {
-    public enum All
-    {
-        TRIANGLE_STRIP = 0x0005,
-        TEXTURE_2D = 0x0DE1,
-        FLOAT = 0x1406,
-        REPLACE = 0x1E01,
-        TEXTURE_ENV_MODE = 0x2200,
-        TEXTURE_ENV = 0x2300,
-        VERTEX_ARRAY = 0x8074,
-        NORMAL_ARRAY = 0x8075,
-        TEXTURE_COORD_ARRAY = 0x8078,
-    }
-
     public static class GL
     {
         const string Lib = "libGLESv1_CM.so.1";
@@ -27,7 +14,7 @@ namespace RedFiveLabs.Mobile.OpenGL
         public const uint GL_DEPTH_BUFFER_BIT = 0x0100;
         public const uint GL_COLOR_BUFFER_BIT = 0x4000;
         internal const uint GL_TRIANGLES = 0x0004;
-        internal const uint GL_TRIANGLE_STRIP = 0x0005;
+        public const uint GL_TRIANGLE_STRIP = 0x0005;
         public const uint GL_SRC_ALPHA = 0x0302;
         public const uint GL_ONE_MINUS_SRC_ALPHA = 0x0303;
         public const uint GL_DEPTH_TEST = 0x0B71;
@@ -38,7 +25,7 @@ namespace RedFiveLabs.Mobile.OpenGL
         public const uint GL_FASTEST = 0x1101;
         public const uint GL_NICEST = 0x1102;
         internal const uint GL_UNSIGNED_BYTE = 0x1401;
-        internal const uint GL_FLOAT = 0x1406;
+        public const uint GL_FLOAT = 0x1406;
         public const uint GL_MODELVIEW = 0x1700;
         public const uint GL_PROJECTION = 0x1701;
         internal const uint GL_RGB = 0x1907;
