@@ -72,16 +72,16 @@ namespace SpaceShip3D
         {
             // Additive blending (source alpha, one) makes overlapping particles brighten, and
             // fading alpha dims each one toward nothing.
-            GL.Enable(GLConstants.BLEND);
-            GL.ShadeModel(GLConstants.FLAT);
-            GL.BlendFunc(GLConstants.SRC_ALPHA, GLConstants.ONE);
-            GL.BindTexture(GLConstants.TEXTURE_2D, Particle.particleTexture.TextureID);
-            GL.TexEnvf(GLConstants.TEXTURE_ENV, GLConstants.TEXTURE_ENV_MODE, GLConstants.MODULATE);
+            GL.Enable(GL.GL_BLEND);
+            GL.ShadeModel(GL.GL_FLAT);
+            GL.BlendFunc(GL.GL_SRC_ALPHA, GL.GL_ONE);
+            GL.BindTexture(GL.GL_TEXTURE_2D, Particle.particleTexture.TextureID);
+            GL.TexEnvf(GL.GL_TEXTURE_ENV, GL.GL_TEXTURE_ENV_MODE, GL.GL_MODULATE);
 
             // Every particle shares one unit quad, so the arrays are bound once and each particle
             // only changes the matrix and color.
-            GL.TexCoordPointer(2, GLConstants.FLOAT, 0, Particle.texCoords);
-            GL.VertexPointer(2, GLConstants.FLOAT, 0, Particle.vertices);
+            GL.TexCoordPointer(2, GL.GL_FLOAT, 0, Particle.texCoords);
+            GL.VertexPointer(2, GL.GL_FLOAT, 0, Particle.vertices);
             foreach (Particle p in particles)
             {
                 GL.PushMatrix();
@@ -90,10 +90,10 @@ namespace SpaceShip3D
                 // wide centred on the particle.
                 GL.Scalef(p.size, p.size, 0);
                 GL.Color4f(p.color[0], p.color[1], p.color[2], p.color[3]);
-                GL.DrawArrays(GLConstants.TRIANGLE_STRIP, 0, 4);
+                GL.DrawArrays(GL.GL_TRIANGLE_STRIP, 0, 4);
                 GL.PopMatrix();
             }
-            GL.Disable(GLConstants.BLEND);
+            GL.Disable(GL.GL_BLEND);
         }
     }
 }

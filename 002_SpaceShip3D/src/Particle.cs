@@ -75,20 +75,20 @@ namespace SpaceShip3D
         }
         public override void Draw()
         {
-            GL.Enable(GLConstants.BLEND);
-            GL.BlendFunc(GLConstants.SRC_ALPHA, GLConstants.ONE);
-            GL.BindTexture(GLConstants.TEXTURE_2D, Particle.particleTexture.TextureID);
-            GL.TexEnvf(GLConstants.TEXTURE_ENV, GLConstants.TEXTURE_ENV_MODE, GLConstants.MODULATE);
+            GL.Enable(GL.GL_BLEND);
+            GL.BlendFunc(GL.GL_SRC_ALPHA, GL.GL_ONE);
+            GL.BindTexture(GL.GL_TEXTURE_2D, Particle.particleTexture.TextureID);
+            GL.TexEnvf(GL.GL_TEXTURE_ENV, GL.GL_TEXTURE_ENV_MODE, GL.GL_MODULATE);
 
-            GL.TexCoordPointer(2, GLConstants.FLOAT, 0, texCoords);
-            GL.VertexPointer(2, GLConstants.FLOAT, 0, vertices);
+            GL.TexCoordPointer(2, GL.GL_FLOAT, 0, texCoords);
+            GL.VertexPointer(2, GL.GL_FLOAT, 0, vertices);
             GL.PushMatrix();
             GL.Translatef(x, y, 0);
             GL.Scalef(size,size, 0);
             GL.Color4f(color[0], color[1], color[2], color[3]);
-            GL.DrawArrays(GLConstants.TRIANGLE_STRIP, 0, 4);
+            GL.DrawArrays(GL.GL_TRIANGLE_STRIP, 0, 4);
             GL.PopMatrix();
-            GL.Disable(GLConstants.BLEND);
+            GL.Disable(GL.GL_BLEND);
         }
     }
 }

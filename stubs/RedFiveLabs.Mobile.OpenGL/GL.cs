@@ -13,6 +13,7 @@ namespace RedFiveLabs.Mobile.OpenGL
 
         public const uint GL_DEPTH_BUFFER_BIT = 0x0100;
         public const uint GL_COLOR_BUFFER_BIT = 0x4000;
+        public const uint GL_ONE = 0x0001;
         internal const uint GL_TRIANGLES = 0x0004;
         public const uint GL_TRIANGLE_STRIP = 0x0005;
         public const uint GL_SRC_ALPHA = 0x0302;
@@ -30,8 +31,9 @@ namespace RedFiveLabs.Mobile.OpenGL
         public const uint GL_PROJECTION = 0x1701;
         internal const uint GL_RGB = 0x1907;
         internal const uint GL_LUMINANCE_ALPHA = 0x190A;
+        public const uint GL_FLAT = 0x1D00;
         public const uint GL_REPLACE = 0x1E01;
-        internal const uint GL_MODULATE = 0x2100;
+        public const uint GL_MODULATE = 0x2100;
         public const uint GL_TEXTURE_ENV_MODE = 0x2200;
         public const uint GL_TEXTURE_ENV = 0x2300;
         internal const uint GL_LINEAR = 0x2601;
