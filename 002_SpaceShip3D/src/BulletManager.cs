@@ -21,12 +21,12 @@ namespace SpaceShip3D
 		}
 		public void Tick(){
 			for(int i=0;i<addList.Count;i++){
-				bullets.Add((GameObject)addList[i]);
+				bullets.Add(addList[i]);
 			}
 			addList.Clear();
 			// Runs after the adds, so a shot queued for both in one frame ends up gone.
 			for(int i=0;i<removeList.Count;i++){
-				bullets.Remove((GameObject)removeList[i]);
+				bullets.Remove(removeList[i]);
 			}
 			removeList.Clear();
 			// Add and Remove only queue, so this list stays fixed while it is walked.

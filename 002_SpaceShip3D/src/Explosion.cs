@@ -42,7 +42,7 @@ namespace SpaceShip3D
             }
             // Alpha drops by this much per elapsed tick, so a particle starting at alpha 1 reaches
             // 0 after maxLife ticks; with 1000, that is 0.001 per tick.
-            fade = 1f / (float)maxLife;
+            fade = 1f / maxLife;
             startTicks = Environment.TickCount;
         }
 

@@ -161,7 +161,7 @@ namespace SpaceShip3D
                 GL.Clear(GL.GL_COLOR_BUFFER_BIT | GL.GL_DEPTH_BUFFER_BIT);
                 // The projection is rebuilt every frame because DrawOverlays switches it to
                 // orthographic.
-                GLU.Perspective(45, (float)Width / (float)Height, 0.1f, 800f);
+                GLU.Perspective(45, (float)Width / Height, 0.1f, 800f);
 
                 // The camera turns opposite to the ship's heading (plus 180°) and centres on the
                 // ship 350 units up, so the ship stays fixed on screen while the map moves.
@@ -331,7 +331,7 @@ namespace SpaceShip3D
             }
 
             int[] version = new int[2];
-            int ret = EGL.Initialize(display, ref (version[0]), ref (version[1]));
+            int ret = EGL.Initialize(display, ref version[0], ref version[1]);
             if (ret == 0)
             {
                 MessageBox.Show("Initialize failed");

@@ -48,7 +48,7 @@ namespace SpaceShip3D
         public void Draw()
         {
             GL.PushMatrix();
-            GL.TexEnvf(GL.GL_TEXTURE_ENV, GL.GL_TEXTURE_ENV_MODE, (float)GL.GL_REPLACE);
+            GL.TexEnvf(GL.GL_TEXTURE_ENV, GL.GL_TEXTURE_ENV_MODE, GL.GL_REPLACE);
             GL.BindTexture(GL.GL_TEXTURE_2D, mapTexture.TextureID);
 
             GL.EnableClientState(GL.GL_VERTEX_ARRAY);

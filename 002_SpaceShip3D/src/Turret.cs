@@ -116,7 +116,7 @@ namespace SpaceShip3D
                 rawTextureIn.Close();
             }
 
-            GL.TexEnvf(GL.GL_TEXTURE_ENV, GL.GL_TEXTURE_ENV_MODE, (float)GL.GL_REPLACE);
+            GL.TexEnvf(GL.GL_TEXTURE_ENV, GL.GL_TEXTURE_ENV_MODE, GL.GL_REPLACE);
             GL.EnableClientState(GL.GL_VERTEX_ARRAY);
             GL.EnableClientState(GL.GL_TEXTURE_COORD_ARRAY);
             GL.EnableClientState(GL.GL_NORMAL_ARRAY);
